@@ -315,6 +315,8 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
                     DataValueField = "PortalID"
                 };
                 AddField(divRolesSelectionControl, "Portal", ddlPortal);
+                ddlPortal.SelectedIndexChanged += ddlPortal_SelectedIndexChanged;
+                BindPortals();
             }
             if (ShowRoleGroupSelector) {
                 ddlRoleGroup = new DropDownList() {
@@ -357,6 +359,10 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
         }
         protected override void OnPreRender(EventArgs e) {
             BindData();
+        }
+        private void ddlPortal_SelectedIndexChanged(object sender, EventArgs e) {
+            _RoleGroups = null;
+            BindRoleGroups();
         }
         #endregion
 
