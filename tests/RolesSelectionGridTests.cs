@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Web;
+using System.Web.Hosting;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -62,6 +65,53 @@ namespace TalveBex.DNN.Tests {
             Box(grid, "Administrators").Checked = true;
             Box(grid, "Editors").Checked = false;
             Assert.Equal(new[] { "Administrators" }, grid.SelectedRoleNames);
+        }
+
+        // A request of a site whose SharedResources.resx names the pseudo-role All Users in German
+        private class GermanSiteRequest : SimpleWorkerRequest {
+            private readonly string site;
+            public GermanSiteRequest(string site) : base("/", site, "Default.aspx", "", TextWriter.Null) { this.site = site; }
+            public override string MapPath(string path) { return Path.Combine(site, path.TrimStart('/')); }
+        }
+
+        [Fact]
+        public void GivesBackTheRoleNameOfATickedLocalizedRole() {
+            var site = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()));
+            site.CreateSubdirectory("App_GlobalResources");
+            File.WriteAllText(Path.Combine(site.FullName, "App_GlobalResources", "SharedResources.resx"),
+                "<root><data name=\"AllUsers.Text\"><value>Alle Benutzer</value></data></root>");
+            AppDomain.CurrentDomain.SetData(".appVPath", "/");
+            HttpContext.Current = new HttpContext(new GermanSiteRequest(site.FullName));
+            try {
+                var grid = Bind(g => g.ShowAllUsers = true);
+                Box(grid, "Alle Benutzer").Checked = true;
+                Assert.Equal(new[] { "All Users" }, grid.SelectedRoleNames);
+                grid.SelectedRoleNames = grid.SelectedRoleNames;
+                Assert.True(Box(grid, "Alle Benutzer").Checked);
+            }
+            finally {
+                HttpContext.Current = null;
+                site.Delete(true);
+            }
+        }
+
+        // The control's own state, saved at the end of a request and loaded on the page's postback
+        private class PostedBackGrid : RolesSelectionGrid {
+            public object Save() { TrackViewState(); return SaveViewState(); }
+            public void Load(object state) { LoadViewState(state); }
+        }
+
+        [Fact]
+        public void KeepsTheTicksThatARoleGroupHidesOverPostBacks() {
+            var grid = new PostedBackGrid();
+            new Page().Controls.Add(grid);
+            grid.SelectedRoleNames = new List<string>();
+            Box(grid, "Administrators").Checked = true;
+            var postedBack = new PostedBackGrid();
+            new Page().Controls.Add(postedBack);
+            postedBack.Load(grid.Save());
+            postedBack.RoleGroupID = 1;
+            Assert.Equal(new[] { "Administrators" }, postedBack.SelectedRoleNames);
         }
 
         [Fact]

@@ -36,13 +36,15 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
         private class RoleDTO {
             public int RoleID { get; set; }
             public string RoleName { get; set; }
+            public string LocalizedRoleName { get; set; }
             public string Description { get; set; }
             public SecurityMode SecurityMode { get; set; }
             public int UserCount { get; set; }
             public bool Selected { get; set; }
             public RoleDTO(RoleInfo roleInfo, bool selected) {
                 RoleID = roleInfo.RoleID;
-                RoleName = Localization.LocalizeRole(roleInfo.RoleName);
+                RoleName = roleInfo.RoleName;
+                LocalizedRoleName = Localization.LocalizeRole(roleInfo.RoleName);
                 Description = roleInfo.Description;
                 SecurityMode = roleInfo.SecurityMode;
                 UserCount = roleInfo.UserCount;
@@ -269,7 +271,7 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
             var TemplateColumn = new TemplateColumn() { ItemTemplate = checkboxColumn };
             dgRolesSelection.Columns.Add(TemplateColumn);
 
-            var roleNameColumn = new BoundColumn() { HeaderText = Localization.GetString("RoleName.Header", LocalResourceFile), DataField = "RoleName" };
+            var roleNameColumn = new BoundColumn() { HeaderText = Localization.GetString("RoleName.Header", LocalResourceFile), DataField = "LocalizedRoleName" };
             dgRolesSelection.Columns.Add(roleNameColumn);
 
             if (ShowDescription) {
@@ -343,6 +345,7 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
                 AutoGenerateColumns = false,
                 CellSpacing = 0,
                 GridLines = GridLines.None,
+                DataKeyField = "RoleName",
                 CssClass = "dnnGrid"
             };
             dgRolesSelection.FooterStyle.CssClass = "dnnGridFooter";
@@ -359,6 +362,14 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
         }
         protected override void OnPreRender(EventArgs e) {
             BindData();
+        }
+        protected override object SaveViewState() {
+            ViewState["SelectedRoleNames"] = SelectedRoleNames.ToArray();
+            return base.SaveViewState();
+        }
+        protected override void LoadViewState(object savedState) {
+            base.LoadViewState(savedState);
+            if (ViewState["SelectedRoleNames"] != null) _SelectedRoleNames = ((string[])ViewState["SelectedRoleNames"]).ToList();
         }
         private void ddlPortal_SelectedIndexChanged(object sender, EventArgs e) {
             _RoleGroups = null;
@@ -377,7 +388,7 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
                 foreach (DataGridItem item in dgRolesSelection.Items) {
                     if (item.Cells[1].Controls.Count > 0) {
                         CheckBox cbSelected = (CheckBox)item.Cells[1].Controls[0];
-                        UpdateSelectedRoleName(item.Cells[2].Text, cbSelected.Checked);
+                        UpdateSelectedRoleName((string)dgRolesSelection.DataKeys[item.ItemIndex], cbSelected.Checked);
                     }
                 }
             }
