@@ -141,7 +141,7 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
             get {
                 if (ddlPortal != null && !string.IsNullOrEmpty(ddlPortal.SelectedValue)) return int.Parse(ddlPortal.SelectedValue);
                 else if (ViewState["PortalID"] != null) return Convert.ToInt32(ViewState["PortalID"]);
-                else return ((IPortalController)ServiceLocator<IPortalController, PortalController>.Instance).GetCurrentPortalSettings().PortalId;
+                else return ServiceLocator<IPortalController, PortalController>.Instance.GetCurrentPortalSettings().PortalId;
             }
             set {
                 EnsureChildControls();
@@ -234,7 +234,7 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
                 _Roles.Add(new RoleDTO(role, IsSelected(role.RoleName)));
             }
             UpdateSelectedRoleNames();
-            dgRolesSelection.DataSource = (_Roles);
+            dgRolesSelection.DataSource = _Roles;
             dgRolesSelection.DataBind();
             dgRolesSelection.Visible = _Roles.Count > 0;
             litNoMatches.Visible = !dgRolesSelection.Visible;
@@ -248,10 +248,10 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
             var securityMode = SecurityMode;
             var roles =
                 RoleGroupID > -2 ?
-                    ((IRoleController)ServiceLocator<IRoleController, RoleController>.Instance).GetRoles(
+                    ServiceLocator<IRoleController, RoleController>.Instance.GetRoles(
                         this.PortalID,
                         r => r.RoleGroupID == RoleGroupID && (r.SecurityMode == securityMode || securityMode == SecurityMode.Both) && r.Status == RoleStatus.Approved) :
-                    ((IRoleController)ServiceLocator<IRoleController, RoleController>.Instance).GetRoles(
+                    ServiceLocator<IRoleController, RoleController>.Instance.GetRoles(
                         this.PortalID,
                         r => (r.SecurityMode == securityMode || securityMode == SecurityMode.Both) && r.Status == RoleStatus.Approved);
 
@@ -310,7 +310,7 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
         protected override void CreateChildControls() {
             divRolesSelectionControl = new HtmlGenericControl("div");//placed in a div for easy tweaking with css and javascript
             divRolesSelectionControl.Attributes.Add("class", "AdvancedRolesSelectionGrid");
-            if (ShowPortalSelector && ((IUserController)ServiceLocator<IUserController, UserController>.Instance).GetCurrentUserInfo().IsSuperUser && Portals.Count > 1) {
+            if (ShowPortalSelector && ServiceLocator<IUserController, UserController>.Instance.GetCurrentUserInfo().IsSuperUser && Portals.Count > 1) {
                 ddlPortal = new DropDownList() {
                     AutoPostBack = true,
                     DataTextField = "PortalName",
