@@ -268,8 +268,8 @@ namespace TalveBex.DNN.Controls.AdvancedRolesSelectionGrid {
             dgRolesSelection.Columns.Add(roleIdColumn);
 
             var checkboxColumn = new CheckBoxColumnTemplate() { DataField = "Selected" };
-            var TemplateColumn = new TemplateColumn() { ItemTemplate = checkboxColumn };
-            dgRolesSelection.Columns.Add(TemplateColumn);
+            var templateColumn = new TemplateColumn() { ItemTemplate = checkboxColumn };
+            dgRolesSelection.Columns.Add(templateColumn);
 
             var roleNameColumn = new BoundColumn() { HeaderText = Localization.GetString("RoleName.Header", LocalResourceFile), DataField = "LocalizedRoleName" };
             dgRolesSelection.Columns.Add(roleNameColumn);
