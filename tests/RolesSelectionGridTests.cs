@@ -97,8 +97,8 @@ namespace TalveBex.DNN.Tests {
 
         // The control's own state, saved at the end of a request and loaded on the page's postback
         private class PostedBackGrid : RolesSelectionGrid {
-            public object Save() { TrackViewState(); return SaveViewState(); }
-            public void Load(object state) { LoadViewState(state); }
+            public object SaveState() { TrackViewState(); return SaveViewState(); }
+            public void LoadState(object state) { LoadViewState(state); }
         }
 
         [Fact]
@@ -109,7 +109,7 @@ namespace TalveBex.DNN.Tests {
             Box(grid, "Administrators").Checked = true;
             var postedBack = new PostedBackGrid();
             new Page().Controls.Add(postedBack);
-            postedBack.Load(grid.Save());
+            postedBack.LoadState(grid.SaveState());
             postedBack.RoleGroupID = 1;
             Assert.Equal(new[] { "Administrators" }, postedBack.SelectedRoleNames);
         }
