@@ -3,7 +3,7 @@
 <%@ Import Namespace="DotNetNuke.Entities.Portals" %>
 <%@ Import Namespace="DotNetNuke.Entities.Users" %>
 <%@ Import Namespace="DotNetNuke.Security.Roles" %>
-<%@ Register TagPrefix="tb" Namespace="TalveBex.DNN.Controls.AdvancedRolesSelectionGrid" Assembly="AdvancedRolesSelectionGrid.Source" %>
+<%@ Register TagPrefix="tb" Namespace="TalveBex.DNN.Controls.AdvancedRolesSelectionGrid" Assembly="AdvancedRolesSelectionGrid" %>
 <script runat="server">
     // The host's part: the portals, role groups, roles and signed-in user that DNN would read from its database
     protected void Page_Init(object sender, EventArgs e) {
